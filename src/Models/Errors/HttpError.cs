@@ -1,0 +1,31 @@
+using System.Net;
+using JetBrains.Annotations;
+using Sellerix.Protocol.Http.Params.Result;
+
+namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
+{
+    /// <summary>
+    /// Http ошибка
+    /// </summary>
+    [PublicAPI]
+    public class HttpError : ErrorBase
+    {
+        /// <inheritdoc />
+        public override ErrorType Type => ErrorType.HttpError;
+
+        /// <inheritdoc />
+        public override string Message => "Http Error on sending request";
+
+        /// <summary>
+        /// Статус код ответа
+        /// </summary>
+        [CanBeNull]
+        public HttpStatusCode StatusCode => ResponseData.StatusCode;
+
+        /// <inheritdoc />
+        public HttpError([NotNull]RequestInfo requestInfo, [CanBeNull] ResponseData responseData) : base(
+            requestInfo, responseData)
+        {
+        }
+    }
+}
