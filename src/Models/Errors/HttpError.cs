@@ -1,6 +1,6 @@
 using System.Net;
 using JetBrains.Annotations;
-using Sellerix.Protocol.Http.Params.Result;
+using Sellerix.Protocol.Http.Interfaces;
 
 namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
 {
@@ -8,7 +8,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
     /// Http ошибка
     /// </summary>
     [PublicAPI]
-    public class HttpError : ErrorBase
+    public class HttpError<TSession> : ErrorBase<TSession> where TSession : ISessionPersistence
     {
         /// <inheritdoc />
         public override ErrorType Type => ErrorType.HttpError;
@@ -23,7 +23,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
         public HttpStatusCode StatusCode => ResponseData.StatusCode;
 
         /// <inheritdoc />
-        public HttpError([NotNull]RequestInfo requestInfo, [CanBeNull] ResponseData responseData) : base(
+        public HttpError([NotNull]RequestInfo<TSession> requestInfo, [CanBeNull] ResponseData responseData) : base(
             requestInfo, responseData)
         {
         }

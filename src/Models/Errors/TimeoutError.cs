@@ -1,5 +1,5 @@
 using JetBrains.Annotations;
-using Sellerix.Protocol.Http.Params.Result;
+using Sellerix.Protocol.Http.Interfaces;
 
 namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
 {
@@ -7,7 +7,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
     /// Таймаут запроса
     /// </summary>
     [PublicAPI]
-    public class TimeoutError : ErrorBase
+    public class TimeoutError<TSession> : ErrorBase<TSession> where TSession : ISessionPersistence
     {
         /// <inheritdoc />
         public override ErrorType Type => ErrorType.Timeout;
@@ -15,7 +15,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
         public override string Message => "Sending request timeout";
 
         /// <inheritdoc />
-        public TimeoutError([NotNull] RequestInfo requestInfo, [CanBeNull] ResponseData responseData) : base(requestInfo, responseData)
+        public TimeoutError([NotNull] RequestInfo<TSession> requestInfo, [CanBeNull] ResponseData responseData) : base(requestInfo, responseData)
         {
         }
     }

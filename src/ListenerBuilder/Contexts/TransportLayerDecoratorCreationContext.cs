@@ -1,0 +1,36 @@
+using System;
+using Microsoft.Extensions.Logging;
+using Sellerix.Protocol.Http.Client.RequestRunner.Configuration;
+using Sellerix.Protocol.Http.Client.RequestRunner.Transport;
+
+namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder.Contexts
+{
+  /// <summary>
+  /// Passed to transport decorators; BaseTransportLayer is the layer being wrapped, which is
+  /// either the base transport or an earlier decorator's result.
+  /// </summary>
+  public struct TransportLayerDecoratorCreationContext
+  {
+    public readonly IHttpTransportLayer BaseTransportLayer;
+    public readonly IHttpClientFactory HttpClientFactory;
+    public readonly NetworkingConfiguration Configuration;
+    private readonly Func<Type, ILogger> _loggerFactory;
+
+    public TransportLayerDecoratorCreationContext(
+      IHttpTransportLayer baseTransportLayer,
+      IHttpClientFactory httpClientFactory,
+      NetworkingConfiguration configuration,
+      Func<Type, ILogger> loggerFactory)
+    {
+      BaseTransportLayer = baseTransportLayer;
+      HttpClientFactory = httpClientFactory;
+      Configuration = configuration;
+      _loggerFactory = loggerFactory;
+    }
+    /// <summary>
+    /// Throws InvalidOperationException unless the logger factory returns an ILogger&lt;T&gt;.
+    /// </summary>
+    public ILogger<T> CreateLogger<T>() => _loggerFactory(typeof(T)) as ILogger<T> ?? throw new InvalidOperationException($"LoggerFactory returned not {nameof(Microsoft.Extensions.Logging.ILogger)}<{typeof(T).FullName}> for requested type {typeof(T).FullName}");
+
+  }
+}
