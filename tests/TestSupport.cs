@@ -7,7 +7,12 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics;
 using Sellerix.Protocol.Http.Client.RequestRunner.Models;
+using Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors;
+using Sellerix.Protocol.Http.Client.RequestRunner.Reachability;
+using Sellerix.Protocol.Http.Client.RequestRunner.Runner;
+using Sellerix.Protocol.Http.Client.RequestRunner.Transport;
 using Sellerix.Protocol.Http.Interfaces;
 using Sellerix.Protocol.Http.Operations;
 using Xunit;
@@ -111,4 +116,106 @@ public class RecordingLogger : ILogger
 
 public class RecordingLogger<T> : RecordingLogger, ILogger<T>
 {
+}
+
+public class RecordingLoggerFactory : ILoggerFactory
+{
+    public readonly RecordingLogger Logger = new();
+    public readonly List<string> Categories = new();
+
+    public ILogger CreateLogger(string categoryName)
+    {
+        Categories.Add(categoryName);
+        return Logger;
+    }
+
+    public void AddProvider(ILoggerProvider provider)
+    {
+    }
+
+    public void Dispose()
+    {
+    }
+}
+
+public class RecordingDiagnostics : IDiagnostics
+{
+    public readonly List<(string Call, long Id)> Calls = new();
+    public bool Throws;
+
+    public void OnRequest<TSession>(RequestInfo<TSession> requestInfo, RequestData requestData, long id = 0) where TSession : ISessionPersistence => Record("OnRequest", id);
+
+    public void OnResponse<TSession>(RequestInfo<TSession> requestInfo, ResponseData responseData, long id = 0) where TSession : ISessionPersistence => Record("OnResponse", id);
+
+    public void OnError<TSession>(RequestInfo<TSession> requestInfo, ErrorBase<TSession> error, long id = 0) where TSession : ISessionPersistence => Record("OnError", id);
+
+    private void Record(string call, long id)
+    {
+        Calls.Add((call, id));
+        if (Throws)
+        {
+            throw new InvalidOperationException(call);
+        }
+    }
+}
+
+/// <summary>
+/// The layers below write their name into a shared list when called, then pass the call on.
+/// </summary>
+public class RecordingTransport(string name, List<string> calls, IHttpTransportLayer inner) : IHttpTransportLayer
+{
+    public int Sends;
+
+    public Task<ResponseData> Send(IBaseHttpOperation operation, RequestData request, CancellationToken cancellationToken = default)
+    {
+        calls.Add(name);
+        Interlocked.Increment(ref Sends);
+        return inner.Send(operation, request, cancellationToken);
+    }
+}
+
+public class RecordingClientFactory(string name, List<string> calls, IHttpClientFactory inner) : IHttpClientFactory
+{
+    public HttpClient Get()
+    {
+        calls.Add(name);
+        return inner.Get();
+    }
+}
+
+public class RecordingRunner(string name, List<string> calls, IRequestRunnerLayer inner) : IRequestRunnerLayer
+{
+    public readonly List<IDiagnostics> Diagnostics = new();
+
+    public Task<RequestRunResult<TSession>> RunRequest<TSession>(RequestInfo<TSession> requestInfo) where TSession : ISessionPersistence
+    {
+        calls.Add(name);
+        return inner.RunRequest(requestInfo);
+    }
+
+    public void AddDiagnostic(IDiagnostics diagnostics)
+    {
+        Diagnostics.Add(diagnostics);
+        inner.AddDiagnostic(diagnostics);
+    }
+
+    public void RemoveDiagnostic(IDiagnostics diagnostics) => inner.RemoveDiagnostic(diagnostics);
+}
+
+public class RecordingReachability(string name, List<string> calls, IReachability inner) : IReachability
+{
+    public bool CheckWiFi()
+    {
+        calls.Add(name);
+        return inner.CheckWiFi();
+    }
+
+    public bool CheckMobile() => inner.CheckMobile();
+}
+
+public class FixedReachability(bool wiFi, bool mobile) : IReachability
+{
+    public bool CheckWiFi() => wiFi;
+
+    public bool CheckMobile() => mobile;
 }
