@@ -76,6 +76,7 @@ public sealed class TestServer : IDisposable
                 Interlocked.Increment(ref Requests);
                 var (status, body) = await _handler(context.Request);
                 context.Response.StatusCode = status;
+                context.Response.KeepAlive = false;
                 await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
                 context.Response.Close();
             });
