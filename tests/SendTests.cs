@@ -43,10 +43,10 @@ public class SendTests
             return (500, "broken");
         });
         var configuration = new NetworkingConfiguration { ServerUrl = server.Url, DefaultTimeout = TimeSpan.FromMilliseconds(500) };
-        using var cancel = new CancellationTokenSource(100);
 
         var error = await new NetworkListenerBuilder(configuration).BuildListener().Send(Request.To("fail"));
         var timeout = await new NetworkListenerBuilder(configuration).BuildListener().Send(Request.To("slow"));
+        using var cancel = new CancellationTokenSource(100);
         var canceled = await new NetworkListenerBuilder(configuration).WithGlobalCancelationToken(cancel.Token).BuildListener().Send(Request.To("slow"));
 
         Assert.Equal(SendResult.ServerError, error.Result);
