@@ -60,16 +60,16 @@ public class SendTests
     [Fact]
     public async Task ClosedPortIsSentAgainThenOutOfReconnectionAttempts()
     {
-        RecordingTransport transport = null;
+        var sends = new List<string>();
         var listener = new NetworkListenerBuilder(new NetworkingConfiguration { ServerUrl = $"http://127.0.0.1:{TestServer.FreePort()}/", DefaultRetryCount = 2 })
-            .AddTransportDecorator(c => transport = new RecordingTransport("transport", new List<string>(), c.BaseTransportLayer))
+            .AddTransportDecorator(c => new RecordingTransport("transport", sends, c.BaseTransportLayer))
             .BuildListener();
 
         var result = await listener.Send(Request.To("items"));
 
         Assert.Equal(SendResult.OutOfReconnectionAttempts, result.Result);
         Assert.IsType<HttpError<TestSession>>(result.Error);
-        Assert.Equal(3, transport.Sends);
+        Assert.Equal(3, sends.Count);
     }
 
     [Fact]

@@ -165,12 +165,9 @@ public class RecordingDiagnostics : IDiagnostics
 /// </summary>
 public class RecordingTransport(string name, List<string> calls, IHttpTransportLayer inner) : IHttpTransportLayer
 {
-    public int Sends;
-
     public Task<ResponseData> Send(IBaseHttpOperation operation, RequestData request, CancellationToken cancellationToken = default)
     {
         calls.Add(name);
-        Interlocked.Increment(ref Sends);
         return inner.Send(operation, request, cancellationToken);
     }
 }
