@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 using Sellerix.Protocol.Http.Client.RequestRunner.Configuration;
 using Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics;
 using Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder;
+using Sellerix.Protocol.Http.Client.RequestRunner.Models;
 using Xunit;
 
 namespace Sellerix.Protocol.Http.Client.RequestRunner.Tests;
@@ -113,5 +114,21 @@ public class DiagnosticsTests
         Assert.Matches(@"^<b>\d+</b>\tTestOperation  \d+\.\d\dms$", lines[5].Message);
         var id = Regex.Match(lines[0].Message, @"\d+").Value;
         Assert.All(lines.Take(3), l => Assert.StartsWith($"<b>{id}</b>", l.Message));
+    }
+
+    [Fact]
+    public void SellerixLogDiagnosticsTimeEachOfManyConcurrentRequests()
+    {
+        var logger = new RecordingLogger<SellerixLogDiagnostics>();
+        var diagnostics = new SellerixLogDiagnostics(logger);
+        var request = Request.To("ok");
+
+        Parallel.For(1, 20001, id =>
+        {
+            diagnostics.OnRequest(request, request.RequestData, id);
+            diagnostics.OnResponse(request, new ResponseData(), id);
+        });
+
+        Assert.Equal(20000, logger.Lines.Count(l => l.Message.EndsWith("ms")));
     }
 }

@@ -18,7 +18,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics {
         private ILogger<SellerixLogDiagnostics> _logger;
         /// <summary>
         /// Shared by every instance and keyed only by request id, so ids must be unique across all
-        /// instances; callers that leave the default id 0 share one stopwatch.
+        /// instances; callers that leave the default id 0 share one stopwatch. Locked on every use.
         /// </summary>
         private static Dictionary<long, Stopwatch> _stopWatches = new Dictionary<long, Stopwatch>();
 
@@ -33,12 +33,14 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics {
                 return;
             }
             // A reused id restarts its stopwatch from zero rather than adding to the earlier run.
-            if (_stopWatches.ContainsKey(id)) {
-                _stopWatches[id].Reset();
-            } else {
-                _stopWatches[id] = new Stopwatch();
+            lock (_stopWatches) {
+                if (_stopWatches.ContainsKey(id)) {
+                    _stopWatches[id].Reset();
+                } else {
+                    _stopWatches[id] = new Stopwatch();
+                }
+                _stopWatches[id].Start();
             }
-            _stopWatches[id].Start();
 
             // Wall-clock milliseconds since DateTime.MinValue, shown with two decimals.
             var time = DateTime.Now.Ticks / (double)TimeSpan.TicksPerMillisecond;
@@ -61,9 +63,11 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics {
                 return;
             }
             var time = DateTime.Now.Ticks / (double)TimeSpan.TicksPerMillisecond;
-            if (_stopWatches.ContainsKey(id)) {
-                // Stopped before the log call, so the time spent logging is not counted.
-                _stopWatches[id].Stop();
+            lock (_stopWatches) {
+                if (_stopWatches.ContainsKey(id)) {
+                    // Stopped before the log call, so the time spent logging is not counted.
+                    _stopWatches[id].Stop();
+                }
             }
 
             this._logger.LogDebug(
@@ -87,8 +91,10 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics {
         /// </summary>
         public void OnError<TSession>(RequestInfo<TSession> requestInfo, ErrorBase<TSession> error, long id = 0) where TSession : ISessionPersistence {
             var time = DateTime.Now.Ticks / (double)TimeSpan.TicksPerMillisecond;
-            if (_stopWatches.ContainsKey(id)) {
-                _stopWatches[id].Stop();
+            lock (_stopWatches) {
+                if (_stopWatches.ContainsKey(id)) {
+                    _stopWatches[id].Stop();
+                }
             }
             var str = $"[Error] " +
                 $"<b>{id}</b>\t" +
@@ -108,12 +114,14 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics {
         private void ReportTimer<TSession>(RequestInfo<TSession> requestInfo, long id) where TSession : ISessionPersistence {
             // No entry means no timing line, whether the request was never timed or was already
             // reported.
-            if (!_stopWatches.ContainsKey(id)) {
-                return;
+            lock (_stopWatches) {
+                if (!_stopWatches.ContainsKey(id)) {
+                    return;
+                }
+                this.OnTimings(requestInfo, new long[] { _stopWatches[id].Elapsed.Ticks }, id);
+                // Removed after reporting, so a second response or error for this id reports no time.
+                _stopWatches.Remove(id);
             }
-            this.OnTimings(requestInfo, new long[] { _stopWatches[id].Elapsed.Ticks }, id);
-            // Removed after reporting, so a second response or error for this id reports no time.
-            _stopWatches.Remove(id);
         }
 
         public void OnTimings<TSession>(RequestInfo<TSession> requestInfo, long[] timings, long id = 0) where TSession : ISessionPersistence {
