@@ -68,7 +68,7 @@ public class SendTests
         var result = await listener.Send(Request.To("items"));
 
         Assert.Equal(SendResult.OutOfReconnectionAttempts, result.Result);
-        Assert.IsType<HttpError<TestSession>>(result.Error);
+        Assert.Null(Assert.IsType<HttpError<TestSession>>(result.Error).StatusCode);
         Assert.Equal(3, sends.Count);
     }
 

@@ -20,7 +20,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Models.Errors
         /// Статус код ответа
         /// </summary>
         [CanBeNull]
-        public HttpStatusCode StatusCode => ResponseData.StatusCode;
+        public HttpStatusCode? StatusCode => ResponseData?.StatusCode;
 
         /// <inheritdoc />
         public HttpError([NotNull]RequestInfo<TSession> requestInfo, [CanBeNull] ResponseData responseData) : base(
