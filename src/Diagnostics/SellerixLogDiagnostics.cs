@@ -114,14 +114,16 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Diagnostics {
         private void ReportTimer<TSession>(RequestInfo<TSession> requestInfo, long id) where TSession : ISessionPersistence {
             // No entry means no timing line, whether the request was never timed or was already
             // reported.
+            long elapsed;
             lock (_stopWatches) {
                 if (!_stopWatches.ContainsKey(id)) {
                     return;
                 }
-                this.OnTimings(requestInfo, new long[] { _stopWatches[id].Elapsed.Ticks }, id);
-                // Removed after reporting, so a second response or error for this id reports no time.
+                elapsed = _stopWatches[id].Elapsed.Ticks;
+                // Removed once read, so a second response or error for this id reports no time.
                 _stopWatches.Remove(id);
             }
+            this.OnTimings(requestInfo, new long[] { elapsed }, id);
         }
 
         public void OnTimings<TSession>(RequestInfo<TSession> requestInfo, long[] timings, long id = 0) where TSession : ISessionPersistence {
