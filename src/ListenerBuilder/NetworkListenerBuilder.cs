@@ -224,12 +224,12 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
     /// </summary>
     public NetworkListenerBuilder WithLoggerFactory(ILoggerFactory factory){
       // the reflection is so linker can capture dependencies on all instances, which can be used used by user
-      var _ = new[] { factory };
+      var createLoggerArguments = new[] { factory };
       var createLoggerMethod =
         typeof(LoggerFactoryExtensions)
           .GetMethods()
           .First(m => m.Name == nameof(LoggerFactoryExtensions.CreateLogger) && m.IsGenericMethod);
-      _loggerFactory = t => (ILogger)createLoggerMethod.MakeGenericMethod(t).Invoke(null, _);
+      _loggerFactory = t => (ILogger)createLoggerMethod.MakeGenericMethod(t).Invoke(null, createLoggerArguments);
       return this;
     }
 
@@ -272,27 +272,27 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
     {
       var loggerFactory = GetLoggerFactory();
 
-      IHttpTransportLayer CreateBaseTransport(IHttpClientFactory k, NetworkingConfiguration m)
+      IHttpTransportLayer CreateBaseTransport(IHttpClientFactory httpClientFactory, NetworkingConfiguration configuration)
       {
         if (_transportFactory == null)
         {
           // Default transport when no factory was given; it takes its URL, connection limit and
           // TLS flag from the configuration.
-          IHttpTransportLayer transportLayer = new HttpClientTransportLayer(k, m.ServerUrl, m.MaxConnections, m.IgnoreTLS);
+          IHttpTransportLayer transportLayer = new HttpClientTransportLayer(httpClientFactory, configuration.ServerUrl, configuration.MaxConnections, configuration.IgnoreTLS);
           return transportLayer;
         }
 
-        return _transportFactory(new TransportLayerCreationContext(k, m, loggerFactory));
+        return _transportFactory(new TransportLayerCreationContext(httpClientFactory, configuration, loggerFactory));
       }
 
-      IHttpTransportLayer CreateDecoratedTransport(NetworkingConfiguration v, IHttpClientFactory @as, IHttpTransportLayer baseTransport)
+      IHttpTransportLayer CreateDecoratedTransport(NetworkingConfiguration configuration, IHttpClientFactory httpClientFactory, IHttpTransportLayer baseTransport)
       {
         if (_transportDecoratorFactory == null)
         {
           return baseTransport;
         }
 
-        return _transportDecoratorFactory(new TransportLayerDecoratorCreationContext(baseTransport, @as, v, loggerFactory));
+        return _transportDecoratorFactory(new TransportLayerDecoratorCreationContext(baseTransport, httpClientFactory, configuration, loggerFactory));
       }
       var baseTransport = CreateBaseTransport(httpClientFactory, configuration);
 
@@ -303,7 +303,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
     {
       var loggerFactory = GetLoggerFactory();
 
-      IHttpClientFactory CreateFactory(NetworkingConfiguration k)
+      IHttpClientFactory CreateFactory(NetworkingConfiguration configuration)
       {
         if (_httpClientFactory == null)
         {
@@ -311,40 +311,40 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
           return httpClientFactory;
         }
 
-        return _httpClientFactory(new HttpClientFactoryCreationContext(k, loggerFactory));
+        return _httpClientFactory(new HttpClientFactoryCreationContext(configuration, loggerFactory));
       }
 
-      IHttpClientFactory CreateDecoratedTransport(NetworkingConfiguration t, IHttpClientFactory baseTransport) => _httpClientDecorationFactory == null? baseTransport : _httpClientDecorationFactory(new HttpClientFactoryDecorationContext(baseTransport, t, loggerFactory));
+      IHttpClientFactory CreateDecoratedFactory(NetworkingConfiguration configuration, IHttpClientFactory baseFactory) => _httpClientDecorationFactory == null? baseFactory : _httpClientDecorationFactory(new HttpClientFactoryDecorationContext(baseFactory, configuration, loggerFactory));
 
-      var baseTransport = CreateFactory(configuration);
+      var baseFactory = CreateFactory(configuration);
 
-      return CreateDecoratedTransport(configuration, baseTransport);
+      return CreateDecoratedFactory(configuration, baseFactory);
     }
 
     private IRequestRunnerLayer CreateRunnerLayer(NetworkingConfiguration configuration, IHttpTransportLayer transportLayer)
     {
       var loggerFactory = GetLoggerFactory();
 
-      IRequestRunnerLayer CreateBaseRunner(NetworkingConfiguration k, IHttpTransportLayer transport)
+      IRequestRunnerLayer CreateBaseRunner(NetworkingConfiguration configuration, IHttpTransportLayer transport)
       {
         if (_runnerFactory == null)
         {
           // Default runner, using the configured timeout and the global token, which may be null.
-          IRequestRunnerLayer networkManager = new TaskRequestRunner(transport, k.DefaultTimeout, _globalCancelationToken);
+          IRequestRunnerLayer networkManager = new TaskRequestRunner(transport, configuration.DefaultTimeout, _globalCancelationToken);
           return networkManager;
         }
 
-        return _runnerFactory(new RunnerLayerCreationContext(transport, k, _globalCancelationToken, loggerFactory));
+        return _runnerFactory(new RunnerLayerCreationContext(transport, configuration, _globalCancelationToken, loggerFactory));
       }
 
-      IRequestRunnerLayer CreateDecoratedRunner(NetworkingConfiguration t, IRequestRunnerLayer baseRunner, IHttpTransportLayer transport)
+      IRequestRunnerLayer CreateDecoratedRunner(NetworkingConfiguration configuration, IRequestRunnerLayer baseRunner, IHttpTransportLayer transport)
       {
         if (_runnerDecoratorFactory == null)
         {
           return baseRunner;
         }
 
-        return _runnerDecoratorFactory(new RunnerLayerDecoratorCreationContext(transport, baseRunner, t, _globalCancelationToken, loggerFactory));
+        return _runnerDecoratorFactory(new RunnerLayerDecoratorCreationContext(transport, baseRunner, configuration, _globalCancelationToken, loggerFactory));
       }
       var baseRunner = CreateBaseRunner(configuration, transportLayer);
 
@@ -357,9 +357,9 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
 
       // Falls back to AlwaysReachableReachability both when no factory is set and when the factory
       // returns null.
-      IReachability CreateBaseReachibility(NetworkingConfiguration k) => _reachibilityFactory?.Invoke(new ReachibilityCreationContext(k, contextLoggerFactory)) ?? new AlwaysReachableReachability();
+      IReachability CreateBaseReachibility(NetworkingConfiguration configuration) => _reachibilityFactory?.Invoke(new ReachibilityCreationContext(configuration, contextLoggerFactory)) ?? new AlwaysReachableReachability();
 
-      IReachability CreateDecoratedReachibility(NetworkingConfiguration m, IReachability baseReachability) => _reachibilityDecoratorFactory == null ? baseReachability : _reachibilityDecoratorFactory(new ReachibilityDecoratorCreationContext(baseReachability, m, contextLoggerFactory));
+      IReachability CreateDecoratedReachibility(NetworkingConfiguration configuration, IReachability baseReachability) => _reachibilityDecoratorFactory == null ? baseReachability : _reachibilityDecoratorFactory(new ReachibilityDecoratorCreationContext(baseReachability, configuration, contextLoggerFactory));
 
       var baseReachability = CreateBaseReachibility(configuration);
 
