@@ -278,8 +278,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
         {
           // Default transport when no factory was given; it takes its URL, connection limit and
           // TLS flag from the configuration.
-          IHttpTransportLayer transportLayer = new HttpClientTransportLayer(httpClientFactory, configuration.ServerUrl, configuration.MaxConnections, configuration.IgnoreTLS);
-          return transportLayer;
+          return new HttpClientTransportLayer(httpClientFactory, configuration.ServerUrl, configuration.MaxConnections, configuration.IgnoreTLS);
         }
 
         return _transportFactory(new TransportLayerCreationContext(httpClientFactory, configuration, loggerFactory));
@@ -307,8 +306,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
       {
         if (_httpClientFactory == null)
         {
-          IHttpClientFactory httpClientFactory = new DefaultHttpClientFactory();
-          return httpClientFactory;
+          return new DefaultHttpClientFactory();
         }
 
         return _httpClientFactory(new HttpClientFactoryCreationContext(configuration, loggerFactory));
@@ -330,8 +328,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
         if (_runnerFactory == null)
         {
           // Default runner, using the configured timeout and the global token, which may be null.
-          IRequestRunnerLayer networkManager = new TaskRequestRunner(transport, configuration.DefaultTimeout, _globalCancelationToken);
-          return networkManager;
+          return new TaskRequestRunner(transport, configuration.DefaultTimeout, _globalCancelationToken);
         }
 
         return _runnerFactory(new RunnerLayerCreationContext(transport, configuration, _globalCancelationToken, loggerFactory));
